@@ -146,8 +146,8 @@ namespace VelsaZo
                 uint[] crcValues = GetCrcValues(zip);
                 byte[] crcData = GetBytes(crcValues);
                 byte[] hashValue = cryptoService.SignData(crcData, new System.Security.Cryptography.SHA1CryptoServiceProvider());
-                zip.AddEntry("checksum", "", crcData);
-                zip.AddEntry("signature", "", hashValue);
+                zip.AddEntry("checksum", crcData);
+                zip.AddEntry("signature", hashValue);
             }
             catch (Exception e) {
                 System.Windows.Forms.MessageBox.Show(e.Message + System.Environment.NewLine + e.StackTrace, e.GetType().ToString());
