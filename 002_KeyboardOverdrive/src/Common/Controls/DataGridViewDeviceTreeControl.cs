@@ -93,12 +93,11 @@ namespace KeyboardOverdrive.Common.Controls
                     {
                         string inputNameNode = input;
                         string modifiers = "";
-                        if (inputNameNode.Contains("-"))
+                        if (inputNameNode.Contains("-") && GetNode(deviceNode.Nodes, inputNameNode) == null)
                         {
-                            // The last dash-separated part is the input and the rest are the
-                            // modifiers. "Ctrl-Alt-A" gives input "A" and modifiers "Ctrl-Alt". An
-                            // input name that itself contains a dash, like "POV Up-Left", is split
-                            // the same way.
+                            // Unless the whole text is an input of the device, like "POV Up-Left",
+                            // the last dash-separated part is the input and the rest are the
+                            // modifiers. "Ctrl-Alt-A" gives input "A" and modifiers "Ctrl-Alt".
                             string[] nodes = inputNameNode.Split('-');
                             inputNameNode = nodes[nodes.Length - 1];
                             for (int i = 0; i < nodes.Length - 1; i++)
@@ -286,17 +285,16 @@ namespace KeyboardOverdrive.Common.Controls
                         string text = (string)cell.Value;
                         if (text != null)
                         {
-                            // Everything before the first space is the device and the text after
-                            // the last dash is the input. "Keyboard [Ctrl-A]" gives "Keyboard" and
-                            // "A", so a modifier variant also blocks the bare input in this row.
+                            // Everything before the first space is the device and the bracketed
+                            // text holds the input, whole or after a modifier's dash. "Keyboard
+                            // [Ctrl-A]" blocks "A" and "Controller [POV Up-Left]" blocks
+                            // "POV Up-Left", so a modifier variant also blocks the bare input.
                             int ix = text.IndexOf(" ", 0);
                             if (ix != -1)
                             {
                                 string columnDevice = text.Substring(0, ix);
-                                string columnInput = text.Substring(ix);
-                                string[] columnInputSplit = columnInput.Split('-');
-                                string columnMainInput = columnInputSplit[columnInputSplit.Length-1].Replace("]", "").Replace("[", "").Trim();
-                                if (columnDevice.Equals(device) && columnMainInput.Equals(input))
+                                string columnInput = text.Substring(ix).Replace("]", "").Replace("[", "").Trim();
+                                if (columnDevice.Equals(device) && (columnInput.Equals(input) || columnInput.EndsWith("-" + input)))
                                 {
                                     return true;
                                 }
@@ -350,21 +348,19 @@ namespace KeyboardOverdrive.Common.Controls
                 {
                     gameController.Nodes.Add("POV Right");
                 }
-                // The mapped check uses "POV UpLeft" but the node text added is "POV Up-Left". A
-                // stored diagonal POV value is therefore compared against a different string.
-                if (!IsAlreadyMapped("Controller", "POV UpLeft"))
+                if (!IsAlreadyMapped("Controller", "POV Up-Left"))
                 {
                     gameController.Nodes.Add("POV Up-Left");
                 }
-                if (!IsAlreadyMapped("Controller", "POV UpRight"))
+                if (!IsAlreadyMapped("Controller", "POV Up-Right"))
                 {
                     gameController.Nodes.Add("POV Up-Right");
                 }
-                if (!IsAlreadyMapped("Controller", "POV DownLeft"))
+                if (!IsAlreadyMapped("Controller", "POV Down-Left"))
                 {
                     gameController.Nodes.Add("POV Down-Left");
                 }
-                if (!IsAlreadyMapped("Controller", "POV DownRight"))
+                if (!IsAlreadyMapped("Controller", "POV Down-Right"))
                 {
                     gameController.Nodes.Add("POV Down-Right");
                 }

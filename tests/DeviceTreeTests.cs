@@ -1,0 +1,204 @@
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using KeyboardOverdrive;
+using KeyboardOverdrive.Common.Controls;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public class DeviceTreeTests
+    {
+        /// <summary>
+        /// A shown form holding a digital grid of tree columns, one row a value array.
+        /// </summary>
+        private static DataGridViewEx Grid(Form form, int columns, params object[][] rows)
+        {
+            DataGridViewEx grid = new DataGridViewEx { Dock = DockStyle.Fill, UseDigitalDevices = true };
+            for (int i = 0; i < columns; i++)
+            {
+                grid.Columns.Add(new DataGridViewDeviceTreeColumn());
+            }
+            foreach (object[] row in rows)
+            {
+                grid.Rows.Add(row);
+            }
+            form.Controls.Add(grid);
+            form.Show();
+            return grid;
+        }
+
+        /// <summary>
+        /// Edits a cell as the grid does, ending any edit before, and returns the tree that opens.
+        /// </summary>
+        private static DataGridViewDeviceTreeControl Edit(DataGridViewEx grid, int column, int row)
+        {
+            grid.CancelEdit();
+            grid.EndEdit();
+            grid.CurrentCell = grid[column, row];
+            Assert.True(grid.BeginEdit(true));
+            return Assert.IsType<DataGridViewDeviceTreeControl>(grid.EditingControl);
+        }
+
+        private static TreeNode Node(TreeNodeCollection nodes, params string[] path)
+        {
+            TreeNode node = null;
+            foreach (string text in path)
+            {
+                node = node == null ? nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == text) : node.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == text);
+                if (node == null)
+                {
+                    return null;
+                }
+            }
+            return node;
+        }
+
+        [Fact]
+        public void EditingATreeCellOffersFreeInputsAndCommitsTheSelectedNode()
+        {
+            using (Form form = new Form())
+            {
+                DataGridViewEx grid = Grid(form, 1, new object[] { "Keyboard [A]" }, new object[] { null });
+
+                DataGridViewDeviceTreeControl tree = Edit(grid, 0, 1);
+                Assert.Null(Node(tree.Nodes, "Keyboard", "A"));
+                tree.SelectedNode = Node(tree.Nodes, "Keyboard", "C", "Ctrl");
+                Assert.True(grid.EndEdit());
+
+                Assert.Equal("Keyboard [Ctrl-C]", grid[0, 1].Value);
+            }
+        }
+
+        [Fact]
+        public void TheMainWindowsTreeCellAtColumnThreeOffersScript()
+        {
+            using (MainForm form = new MainForm())
+            {
+                form.Show();
+                DataGridViewEx grid = form.Controls.OfType<DataGridViewEx>().Single();
+
+                Assert.NotNull(Node(Edit(grid, 3, 0).Nodes, "Script"));
+            }
+        }
+
+        [Fact]
+        public void InputsUsedInTheColumnOrTheRowAreLeftOut()
+        {
+            using (Form form = new Form())
+            {
+                DataGridViewEx grid = Grid(form, 3,
+                    new object[] { "Keyboard [A]", "Keyboard [Ctrl-B]", "Controller [POV Down-Right]" },
+                    new object[] { "Controller [POV Up-Left]" },
+                    new object[] { "Keyboard [Ctrl-C]" },
+                    new object[] { null, "Controller [POV Up-Right]" });
+
+                TreeNodeCollection nodes = Edit(grid, 0, 0).Nodes;
+                Assert.NotNull(Node(nodes, "Keyboard", "A"));
+                Assert.Null(Node(nodes, "Controller", "POV Up-Left"));
+                Assert.Null(Node(nodes, "Keyboard", "B"));
+                Assert.Null(Node(nodes, "Controller", "POV Down-Right"));
+                Assert.NotNull(Node(nodes, "Controller", "POV Up-Right"));
+                Assert.Null(Node(nodes, "Keyboard", "C", "Ctrl"));
+                Assert.NotNull(Node(nodes, "Keyboard", "C", "Alt"));
+
+                ((DataGridViewDeviceTreeColumn)grid.Columns[0]).AllowDuplicateInputs = true;
+                nodes = Edit(grid, 0, 0).Nodes;
+                Assert.NotNull(Node(nodes, "Controller", "POV Up-Left"));
+                Assert.Null(Node(nodes, "Keyboard", "B"));
+                Assert.Null(Node(nodes, "Controller", "POV Down-Right"));
+            }
+        }
+
+        [Fact]
+        public void TheTreeOffersWhatTheGridAndColumnAskFor()
+        {
+            using (Form form = new Form())
+            {
+                DataGridViewEx grid = Grid(form, 4, new object[] { null });
+
+                TreeNodeCollection nodes = Edit(grid, 0, 0).Nodes;
+                Assert.Equal(14, Node(nodes, "Keyboard", "A").Nodes.Count);
+                Assert.Equal(14, Node(nodes, "Mouse", "Left Button").Nodes.Count);
+                Assert.Equal(new[] { "Alt", "Alt-WinSys", "Ctrl", "Ctrl-WinSys", "Shift", "Shift-Alt", "Shift-Ctrl", "Shift-WinSys", "Shift-Alt-WinSys", "Shift-Ctrl-WinSys" },
+                    Node(nodes, "Keyboard", "Delete").Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Null(Node(nodes, "Script"));
+                Assert.NotNull(Node(nodes, "Nothing"));
+                Assert.Equal(32, grid.ButtonCount);
+                Assert.NotNull(Node(nodes, "Controller", "Button 32"));
+                Assert.Null(Node(nodes, "Controller", "Button 33"));
+                Assert.Null(Node(nodes, "Controller", "X Axis"));
+
+                Assert.NotNull(Node(Edit(grid, 3, 0).Nodes, "Script"));
+
+                grid.UseAnalogDevices = true;
+                nodes = Edit(grid, 0, 0).Nodes;
+                Assert.NotNull(Node(nodes, "Controller", "X Axis"));
+                Assert.Null(Node(nodes, "Nothing"));
+
+                grid.UseDigitalDevices = false;
+                grid.HideGameControllerDevices = true;
+                nodes = Edit(grid, 0, 0).Nodes;
+                Assert.Equal(new[] { "Mouse" }, nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { "X Axis", "Y Axis" }, nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.True(nodes[0].IsExpanded);
+            }
+        }
+
+        [Fact]
+        public void TheTextMapsToTheSelectedNodeBothWays()
+        {
+            using (Form form = new Form())
+            {
+                DataGridViewEx grid = Grid(form, 4,
+                    new object[] { null, null, null, "Keyboard [Ctrl-Alt-A]" },
+                    new object[] { null, null, null, "Controller [POV Up-Left]" },
+                    new object[] { "Keyboard [Ctrl-A]" },
+                    new object[] { "Keyboard [Ctrl-A]" });
+
+                DataGridViewDeviceTreeControl tree = Edit(grid, 3, 0);
+                Assert.Equal("Ctrl-Alt", tree.SelectedNode.Text);
+                Assert.Same(Node(tree.Nodes, "Keyboard", "A", "Ctrl-Alt"), tree.SelectedNode);
+                tree.SelectedNode = Node(tree.Nodes, "Keyboard", "A");
+                Assert.Equal("Keyboard [A]", tree.Text);
+                tree.SelectedNode = Node(tree.Nodes, "Script");
+                Assert.Equal("Script", tree.Text);
+                tree.SelectedNode = Node(tree.Nodes, "Nothing");
+                Assert.Equal("Nothing", tree.Text);
+                tree.SelectedNode = Node(tree.Nodes, "Keyboard");
+                Assert.Equal("", tree.Text);
+
+                tree = Edit(grid, 3, 1);
+                Assert.Equal("POV Up-Left", tree.SelectedNode.Text);
+                Assert.Same(Node(tree.Nodes, "Controller", "POV Up-Left"), tree.SelectedNode);
+                Assert.True(grid.EndEdit());
+                Assert.Equal("Controller [POV Up-Left]", grid[3, 1].Value);
+
+                // Ctrl under A is used in the other row, so the cell's text selects A itself.
+                tree = Edit(grid, 0, 3);
+                Assert.Equal("A", tree.SelectedNode.Text);
+                Assert.Same(Node(tree.Nodes, "Keyboard", "A"), tree.SelectedNode);
+            }
+        }
+
+        [Fact]
+        public void ADoubleClickOnANodeCommitsIt()
+        {
+            using (Form form = new Form())
+            {
+                DataGridViewEx grid = Grid(form, 1, new object[] { null });
+                DataGridViewDeviceTreeControl tree = Edit(grid, 0, 0);
+                TreeNode node = Node(tree.Nodes, "Mouse", "Right Button", "Shift");
+                tree.SelectedNode = node;
+
+                typeof(DataGridViewDeviceTreeControl).GetMethod("OnNodeMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 2, 0, 0) });
+
+                Assert.False(grid.IsCurrentCellInEditMode);
+                Assert.Equal("Mouse [Shift-Right Button]", grid[0, 0].Value);
+            }
+        }
+    }
+}
