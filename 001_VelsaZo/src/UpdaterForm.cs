@@ -146,6 +146,7 @@ namespace VelsaZo {
             } else {
                 Visible = false;
                 MessageBox.Show("Error downloading the update. The site might be down; please try again later.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                Close();
             }
         }
 
