@@ -69,6 +69,7 @@ namespace Tests
                 Assert.True(grid.EndEdit());
 
                 Assert.Equal("Keyboard [Ctrl-C]", grid[0, 1].Value);
+                Assert.False(tree.Visible);
             }
         }
 

@@ -36,6 +36,16 @@ namespace KeyboardOverdrive.Common.Controls
             base.PositionEditingControl(setLocation, setSize, bounds, bounds, cellStyle, singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
         }
 
+        /// <summary>
+        /// Hides the tree when the edit ends, so the cell's value shows again. Mono's grid leaves the
+        /// editor of a DataGridViewCell shown otherwise; Windows shows it again on the next edit.
+        /// </summary>
+        public override void DetachEditingControl()
+        {
+            DataGridView.EditingControl.Visible = false;
+            base.DetachEditingControl();
+        }
+
         protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
         {
             bool selected = (cellState & DataGridViewElementStates.Selected) != 0;
