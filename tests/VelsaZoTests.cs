@@ -37,9 +37,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs "mono VelsaZo.exe /create update.zip" in dir with a new key, and returns the key.
+        /// Runs "mono VelsaZo.exe /create update.zip" in dir with a new key.
         /// </summary>
-        private static RSACryptoServiceProvider CreateUpdate(string dir)
+        private static void CreateUpdate(string dir)
         {
             RSACryptoServiceProvider key = new RSACryptoServiceProvider(1024);
             File.WriteAllText(Path.Combine(dir, "update.key"), key.ToXmlString(true));
@@ -48,7 +48,6 @@ namespace Tests
                 Assert.True(process.WaitForExit(60000));
                 Assert.Equal(0, process.ExitCode);
             }
-            return key;
         }
 
         /// <summary>
