@@ -42,12 +42,12 @@ namespace Tests
             return Assert.IsType<DataGridViewDeviceTreeControl>(grid.EditingControl);
         }
 
-        private static TreeNode Node(TreeNodeCollection nodes, params string[] path)
+        private static TreeNode Node(DataGridViewDeviceTreeControl tree, params string[] path)
         {
             TreeNode node = null;
             foreach (string text in path)
             {
-                node = node == null ? nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == text) : node.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == text);
+                node = tree.GetNode(node == null ? tree.Nodes : node.Nodes, text);
                 if (node == null)
                 {
                     return null;
@@ -64,8 +64,8 @@ namespace Tests
                 DataGridViewEx grid = Grid(form, 1, new object[] { "Keyboard [A]" }, new object[] { null });
 
                 DataGridViewDeviceTreeControl tree = Edit(grid, 0, 1);
-                Assert.Null(Node(tree.Nodes, "Keyboard", "A"));
-                tree.SelectedNode = Node(tree.Nodes, "Keyboard", "C", "Ctrl");
+                Assert.Null(Node(tree, "Keyboard", "A"));
+                tree.SelectedNode = Node(tree, "Keyboard", "C", "Ctrl");
                 Assert.True(grid.EndEdit());
 
                 Assert.Equal("Keyboard [Ctrl-C]", grid[0, 1].Value);
@@ -81,7 +81,7 @@ namespace Tests
                 form.Show();
                 DataGridViewEx grid = form.Controls.OfType<DataGridViewEx>().Single();
 
-                Assert.NotNull(Node(Edit(grid, 3, 0).Nodes, "Script"));
+                Assert.NotNull(Node(Edit(grid, 3, 0), "Script"));
             }
         }
 
@@ -96,20 +96,20 @@ namespace Tests
                     new object[] { "Keyboard [Ctrl-C]" },
                     new object[] { null, "Controller [POV Up-Right]" });
 
-                TreeNodeCollection nodes = Edit(grid, 0, 0).Nodes;
-                Assert.NotNull(Node(nodes, "Keyboard", "A"));
-                Assert.Null(Node(nodes, "Controller", "POV Up-Left"));
-                Assert.Null(Node(nodes, "Keyboard", "B"));
-                Assert.Null(Node(nodes, "Controller", "POV Down-Right"));
-                Assert.NotNull(Node(nodes, "Controller", "POV Up-Right"));
-                Assert.Null(Node(nodes, "Keyboard", "C", "Ctrl"));
-                Assert.NotNull(Node(nodes, "Keyboard", "C", "Alt"));
+                DataGridViewDeviceTreeControl tree = Edit(grid, 0, 0);
+                Assert.NotNull(Node(tree, "Keyboard", "A"));
+                Assert.Null(Node(tree, "Controller", "POV Up-Left"));
+                Assert.Null(Node(tree, "Keyboard", "B"));
+                Assert.Null(Node(tree, "Controller", "POV Down-Right"));
+                Assert.NotNull(Node(tree, "Controller", "POV Up-Right"));
+                Assert.Null(Node(tree, "Keyboard", "C", "Ctrl"));
+                Assert.NotNull(Node(tree, "Keyboard", "C", "Alt"));
 
                 ((DataGridViewDeviceTreeColumn)grid.Columns[0]).AllowDuplicateInputs = true;
-                nodes = Edit(grid, 0, 0).Nodes;
-                Assert.NotNull(Node(nodes, "Controller", "POV Up-Left"));
-                Assert.Null(Node(nodes, "Keyboard", "B"));
-                Assert.Null(Node(nodes, "Controller", "POV Down-Right"));
+                tree = Edit(grid, 0, 0);
+                Assert.NotNull(Node(tree, "Controller", "POV Up-Left"));
+                Assert.Null(Node(tree, "Keyboard", "B"));
+                Assert.Null(Node(tree, "Controller", "POV Down-Right"));
             }
         }
 
@@ -120,31 +120,31 @@ namespace Tests
             {
                 DataGridViewEx grid = Grid(form, 4, new object[] { null });
 
-                TreeNodeCollection nodes = Edit(grid, 0, 0).Nodes;
-                Assert.Equal(14, Node(nodes, "Keyboard", "A").Nodes.Count);
-                Assert.Equal(14, Node(nodes, "Mouse", "Left Button").Nodes.Count);
+                DataGridViewDeviceTreeControl tree = Edit(grid, 0, 0);
+                Assert.Equal(14, Node(tree, "Keyboard", "A").Nodes.Count);
+                Assert.Equal(14, Node(tree, "Mouse", "Left Button").Nodes.Count);
                 Assert.Equal(new[] { "Alt", "Alt-WinSys", "Ctrl", "Ctrl-WinSys", "Shift", "Shift-Alt", "Shift-Ctrl", "Shift-WinSys", "Shift-Alt-WinSys", "Shift-Ctrl-WinSys" },
-                    Node(nodes, "Keyboard", "Delete").Nodes.Cast<TreeNode>().Select(n => n.Text));
-                Assert.Null(Node(nodes, "Script"));
-                Assert.NotNull(Node(nodes, "Nothing"));
+                    Node(tree, "Keyboard", "Delete").Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Null(Node(tree, "Script"));
+                Assert.NotNull(Node(tree, "Nothing"));
                 Assert.Equal(32, grid.ButtonCount);
-                Assert.NotNull(Node(nodes, "Controller", "Button 32"));
-                Assert.Null(Node(nodes, "Controller", "Button 33"));
-                Assert.Null(Node(nodes, "Controller", "X Axis"));
+                Assert.NotNull(Node(tree, "Controller", "Button 32"));
+                Assert.Null(Node(tree, "Controller", "Button 33"));
+                Assert.Null(Node(tree, "Controller", "X Axis"));
 
-                Assert.NotNull(Node(Edit(grid, 3, 0).Nodes, "Script"));
+                Assert.NotNull(Node(Edit(grid, 3, 0), "Script"));
 
                 grid.UseAnalogDevices = true;
-                nodes = Edit(grid, 0, 0).Nodes;
-                Assert.NotNull(Node(nodes, "Controller", "X Axis"));
-                Assert.Null(Node(nodes, "Nothing"));
+                tree = Edit(grid, 0, 0);
+                Assert.NotNull(Node(tree, "Controller", "X Axis"));
+                Assert.Null(Node(tree, "Nothing"));
 
                 grid.UseDigitalDevices = false;
                 grid.HideGameControllerDevices = true;
-                nodes = Edit(grid, 0, 0).Nodes;
-                Assert.Equal(new[] { "Mouse" }, nodes.Cast<TreeNode>().Select(n => n.Text));
-                Assert.Equal(new[] { "X Axis", "Y Axis" }, nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
-                Assert.True(nodes[0].IsExpanded);
+                tree = Edit(grid, 0, 0);
+                Assert.Equal(new[] { "Mouse" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { "X Axis", "Y Axis" }, tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.True(tree.Nodes[0].IsExpanded);
             }
         }
 
@@ -161,26 +161,26 @@ namespace Tests
 
                 DataGridViewDeviceTreeControl tree = Edit(grid, 3, 0);
                 Assert.Equal("Ctrl-Alt", tree.SelectedNode.Text);
-                Assert.Same(Node(tree.Nodes, "Keyboard", "A", "Ctrl-Alt"), tree.SelectedNode);
-                tree.SelectedNode = Node(tree.Nodes, "Keyboard", "A");
+                Assert.Same(Node(tree, "Keyboard", "A", "Ctrl-Alt"), tree.SelectedNode);
+                tree.SelectedNode = Node(tree, "Keyboard", "A");
                 Assert.Equal("Keyboard [A]", tree.Text);
-                tree.SelectedNode = Node(tree.Nodes, "Script");
+                tree.SelectedNode = Node(tree, "Script");
                 Assert.Equal("Script", tree.Text);
-                tree.SelectedNode = Node(tree.Nodes, "Nothing");
+                tree.SelectedNode = Node(tree, "Nothing");
                 Assert.Equal("Nothing", tree.Text);
-                tree.SelectedNode = Node(tree.Nodes, "Keyboard");
+                tree.SelectedNode = Node(tree, "Keyboard");
                 Assert.Equal("", tree.Text);
 
                 tree = Edit(grid, 3, 1);
                 Assert.Equal("POV Up-Left", tree.SelectedNode.Text);
-                Assert.Same(Node(tree.Nodes, "Controller", "POV Up-Left"), tree.SelectedNode);
+                Assert.Same(Node(tree, "Controller", "POV Up-Left"), tree.SelectedNode);
                 Assert.True(grid.EndEdit());
                 Assert.Equal("Controller [POV Up-Left]", grid[3, 1].Value);
 
                 // Ctrl under A is used in the other row, so the cell's text selects A itself.
                 tree = Edit(grid, 0, 3);
                 Assert.Equal("A", tree.SelectedNode.Text);
-                Assert.Same(Node(tree.Nodes, "Keyboard", "A"), tree.SelectedNode);
+                Assert.Same(Node(tree, "Keyboard", "A"), tree.SelectedNode);
             }
         }
 
@@ -191,7 +191,7 @@ namespace Tests
             {
                 DataGridViewEx grid = Grid(form, 1, new object[] { null });
                 DataGridViewDeviceTreeControl tree = Edit(grid, 0, 0);
-                TreeNode node = Node(tree.Nodes, "Mouse", "Right Button", "Shift");
+                TreeNode node = Node(tree, "Mouse", "Right Button", "Shift");
                 tree.SelectedNode = node;
 
                 typeof(DataGridViewDeviceTreeControl).GetMethod("OnNodeMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
