@@ -168,7 +168,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnUpdateSignedWithAnotherKeyIsRefusedRemovedAndTheProgramRestarted()
+        public void AnUpdateSignedWithAnotherKeyOrNoZipIsRefusedRemovedAndTheProgramRestarted()
         {
             string staging = CopyInstallation();
             File.WriteAllText(Path.Combine(staging, "lua51.dll"), "newer lua51.dll");
@@ -182,6 +182,11 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(dir, "download.zip")));
             Assert.NotEqual("newer lua51.dll", File.ReadAllText(Path.Combine(dir, "lua51.dll")));
             Assert.False(File.Exists(Path.Combine(dir, "checksum")));
+            Assert.True(Restarted(dir));
+
+            File.Delete(Path.Combine(dir, "restarted"));
+            Assert.Equal(new[] { "Error" }, RunUpdater(dir, Serve(Encoding.ASCII.GetBytes("<html>Not found</html>"))));
+            Assert.False(File.Exists(Path.Combine(dir, "download.zip")));
             Assert.True(Restarted(dir));
         }
 

@@ -18,6 +18,7 @@ namespace VelsaZo
         public static string[] Arguments { get; private set; }
 
         private static bool newMutexCreated;
+        private static System.Threading.Mutex _mutex;
         private static bool NewMutexCreated {
             get { return newMutexCreated; }
             set { newMutexCreated = value; }
@@ -60,7 +61,7 @@ namespace VelsaZo
             // This prevents multiple instances from updating at the same time.
             try
             {
-                System.Threading.Mutex _mutex = new System.Threading.Mutex(false, mutexName, out newMutexCreated);
+                _mutex = new System.Threading.Mutex(false, mutexName, out newMutexCreated);
                 
             }
             catch (Exception e)
@@ -115,8 +116,8 @@ namespace VelsaZo
                 zip.AddFile("KeyboardOverdriveLib.dll");
                 zip.AddFile("lua51.dll");
                 zip.AddFile("LuaInterface.dll");
-                SignZip(zip);
-                zip.Save(Filename);
+                if (SignZip(zip))
+                    zip.Save(Filename);
                 System.IO.File.Delete("update.temp");
             }
         }
@@ -139,7 +140,7 @@ namespace VelsaZo
             return cryptoService;
         }
 
-        private static void SignZip(Ionic.Zip.ZipFile zip) {
+        private static bool SignZip(Ionic.Zip.ZipFile zip) {
             System.Security.Cryptography.RSACryptoServiceProvider cryptoService = GetCryptoService();
             try
             {
@@ -148,9 +149,11 @@ namespace VelsaZo
                 byte[] hashValue = cryptoService.SignData(crcData, new System.Security.Cryptography.SHA1CryptoServiceProvider());
                 zip.AddEntry("checksum", crcData);
                 zip.AddEntry("signature", hashValue);
+                return true;
             }
             catch (Exception e) {
                 System.Windows.Forms.MessageBox.Show(e.Message + System.Environment.NewLine + e.StackTrace, e.GetType().ToString());
+                return false;
             }
         }
 

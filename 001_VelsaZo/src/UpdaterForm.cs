@@ -254,6 +254,8 @@ namespace VelsaZo {
             string zipToUnpack = Filename;
             byte[] signature = null;
             byte[] checksumBytes = null;
+            if (!ZipFile.IsZipFile(zipToUnpack))
+                return false;
             using (ZipFile zip = Ionic.Zip.ZipFile.Read(zipToUnpack)) {
                 foreach (ZipEntry e in zip) {
                     if (e.FileName.Equals("signature"))

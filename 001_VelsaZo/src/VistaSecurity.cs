@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Diagnostics;
 
@@ -36,10 +37,13 @@ namespace VelsaZo
 
             foreach (string arg in args)
             {
+                // Backslashes before a quote or the closing quote are doubled and each quote escaped,
+                // so the restarted process receives every argument as it was given.
+                string quoted = Regex.Replace(Regex.Replace(arg, "(\\\\*)\"", "$1$1\\\""), "(\\\\+)$", "$1$1");
                 if (argumentString.Equals(""))
-                    argumentString += "\"" + arg + "\"";
+                    argumentString += "\"" + quoted + "\"";
                 else
-                    argumentString += " \"" + arg + "\"";
+                    argumentString += " \"" + quoted + "\"";
             }
 
             StartElevated(Application.ExecutablePath, argumentString, wait);
