@@ -91,15 +91,14 @@ namespace KeyboardOverdrive.Common.Controls
                     TreeNode deviceNode = GetNode(this.Nodes, deviceID);
                     if (deviceNode != null)
                     {
-                        string inputNameNode = input;
                         string modifiers = "";
-                        if (inputNameNode.Contains("-") && GetNode(deviceNode.Nodes, inputNameNode) == null)
+                        if (input.Contains("-") && GetNode(deviceNode.Nodes, input) == null)
                         {
                             // Unless the whole text is an input of the device, like "POV Up-Left",
                             // the last dash-separated part is the input and the rest are the
                             // modifiers. "Ctrl-Alt-A" gives input "A" and modifiers "Ctrl-Alt".
-                            string[] nodes = inputNameNode.Split('-');
-                            inputNameNode = nodes[nodes.Length - 1];
+                            string[] nodes = input.Split('-');
+                            input = nodes[nodes.Length - 1];
                             for (int i = 0; i < nodes.Length - 1; i++)
                             {
                                 modifiers = modifiers + nodes[i];
@@ -110,7 +109,7 @@ namespace KeyboardOverdrive.Common.Controls
                             }
                         }
 
-                        TreeNode inputNode = GetNode(deviceNode.Nodes, inputNameNode);
+                        TreeNode inputNode = GetNode(deviceNode.Nodes, input);
                         if (inputNode != null)
                         {
                             // If the modifier node is missing, for example because it is hidden as
