@@ -167,9 +167,8 @@ namespace VelsaZo {
 
         private void DoInstall() {
             textBox1.Text = "Installing newest version of VKO...";
-            string zipToUnpack = Filename;
             const string unpackDirectory = ".";
-            using (ZipFile zip1 = ZipFile.Read(zipToUnpack)) {
+            using (ZipFile zip1 = ZipFile.Read(Filename)) {
                 zip1.ExtractProgress += zip1_ExtractProgress;
                 foreach (ZipEntry e in zip1) {
                     if (e.FileName.Equals("signature"))
@@ -251,12 +250,11 @@ namespace VelsaZo {
         }
 
         private bool VerifyDownload() {
-            string zipToUnpack = Filename;
             byte[] signature = null;
             byte[] checksumBytes = null;
-            if (!ZipFile.IsZipFile(zipToUnpack))
+            if (!ZipFile.IsZipFile(Filename))
                 return false;
-            using (ZipFile zip = Ionic.Zip.ZipFile.Read(zipToUnpack)) {
+            using (ZipFile zip = ZipFile.Read(Filename)) {
                 foreach (ZipEntry e in zip) {
                     if (e.FileName.Equals("signature"))
                         signature = ZipFileGetAsBytes(e);
